@@ -109,7 +109,7 @@ namespace RALRARIX.ISKNStudio.Tests
 		public void TemplateFilenamesFollowVersionAndPseudoTemplate()
 		{
 			EnvironmentSettings environment = new GlobalSettings().Environment;
-			string dir = Path.Combine(Path.GetDirectoryName(typeof(GlobalSettings).Assembly.Location), "Templates");
+			string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates");
 			Assert.Equal(Path.Combine(dir, "template_5.1.vfk"), environment.TemplateVFKFilename());
 			environment.UsePseudoTemplate = true;
 			Assert.Equal(Path.Combine(dir, "pseudotemplate_5.1.vfk"), environment.TemplateVFKFilename());

@@ -85,7 +85,7 @@ namespace RALRARIX.ISKNLib.Settings
 
 		private string TemplateFilename(string prefix)
 		{
-			return Path.Combine(Path.Combine(Path.GetDirectoryName(typeof(EnvironmentSettings).Assembly.Location), "Templates"),
+			return Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates"),
 				prefix + _templateVFKVersion + ".vfk");
 		}
 	}
@@ -179,6 +179,14 @@ namespace RALRARIX.ISKNLib.Settings
 				return Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
 					"RALRARIX"), "ISKNStudio.xml");
 			}
+		}
+
+		/// <summary>The template document of the chosen version.</summary>
+		public Vfk.VfkDocument GetTemplateDocument()
+		{
+			Vfk.VfkDocument template = new Vfk.VfkDocument(Environment.TemplateVFKFilename());
+			template.DetectEncoding();
+			return template;
 		}
 
 		/// <summary>Reads the settings file; a missing file leaves the values as they are.</summary>

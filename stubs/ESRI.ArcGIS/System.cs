@@ -49,6 +49,10 @@ namespace ESRI.ArcGIS.esriSystem
 	{
 	}
 
+	public interface UID
+	{
+	}
+
 	/// <summary>The licence manager of the stand-in: no product is licensed here, so none is checked out.</summary>
 	public class AoInitializeClass : IAoInitialize
 	{
