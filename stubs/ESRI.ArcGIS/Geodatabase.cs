@@ -191,6 +191,7 @@ namespace ESRI.ArcGIS.Geodatabase
 		ICursor Search(IQueryFilter filter, bool recycling);
 		ICursor Insert(bool useBuffering);
 		int RowCount(IQueryFilter filter);
+		void DeleteSearchedRows(IQueryFilter filter);
 	}
 
 	public interface IFeatureClass : ITable
@@ -438,6 +439,13 @@ namespace ESRI.ArcGIS.Geodatabase
 			return Select(filter).Count;
 		}
 
+		public void DeleteSearchedRows(IQueryFilter filter)
+		{
+			List<DataRow> rows = Select(filter);
+			lock (Workspace.Data) foreach (DataRow row in rows) Table.Rows.Remove(row);
+			Workspace.Write();
+		}
+
 		/// <summary>The rows that fit a FIELD = value filter, or all rows.</summary>
 		internal List<DataRow> Select(IQueryFilter filter)
 		{
@@ -472,7 +480,12 @@ namespace ESRI.ArcGIS.Geodatabase
 			_dataset = dataset;
 			_row = row;
 			_values = (row == null) ? new object[dataset.Table.Columns.Count] : row.ItemArray;
-			for (int i = 0; i < _values.Length; i++) if (_values[i] == null) _values[i] = DBNull.Value;
+			for (int i = 0; i < _values.Length; i++)
+			{
+				if (_values[i] == null) _values[i] = DBNull.Value;
+				else if (_values[i] is string && dataset.Table.Columns[i].ExtendedProperties.Contains("GeometryType"))
+					_values[i] = GeometryText.Parse((string)_values[i]);
+			}
 		}
 
 		public IFields Fields
@@ -495,13 +508,19 @@ namespace ESRI.ArcGIS.Geodatabase
 			_values[index] = value ?? DBNull.Value;
 		}
 
+		private void CopyValues()
+		{
+			for (int i = 0; i < _values.Length; i++)
+				if (!_dataset.Table.Columns[i].AutoIncrement)
+					_row[i] = (_values[i] is IGeometry) ? GeometryText.ToText((IGeometry)_values[i]) : _values[i];
+		}
+
 		internal void Add()
 		{
 			lock (_dataset.Workspace.Data)
 			{
 				_row = _dataset.Table.NewRow();
-				for (int i = 0; i < _values.Length; i++)
-					if (!_dataset.Table.Columns[i].AutoIncrement) _row[i] = _values[i];
+				CopyValues();
 				_dataset.Table.Rows.Add(_row);
 			}
 		}
@@ -509,10 +528,7 @@ namespace ESRI.ArcGIS.Geodatabase
 		public void Store()
 		{
 			if (_row == null) Add();
-			else
-				lock (_dataset.Workspace.Data)
-					for (int i = 0; i < _values.Length; i++)
-						if (!_dataset.Table.Columns[i].AutoIncrement) _row[i] = _values[i];
+			else lock (_dataset.Workspace.Data) CopyValues();
 			_dataset.Workspace.Write();
 		}
 
