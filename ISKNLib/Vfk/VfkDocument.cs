@@ -82,6 +82,8 @@ namespace RALRARIX.ISKNLib.Vfk
 		private List<KeyValuePair<string, string>> _header;
 		private volatile bool _aborted;
 		private double _lastPercentage;
+		/// <summary>The line (continued lines joined) that Read hands to its handler.</summary>
+		private string _line;
 
 		public ExportSettings ExportSettings = new ExportSettings();
 		public DeanonymSettings DeanonymSetting = new DeanonymSettings();
@@ -209,6 +211,7 @@ namespace RALRARIX.ISKNLib.Vfk
 						foreach (string column in SplitValues(rest)) current.Columns.Add(new VfkColumn(column));
 						definitions[name] = current;
 					}
+					_line = line;
 					handler(kind, name, rest, start, current);
 					Progress(Math.Min(100.0, 100.0 * read / length), current);
 				}
