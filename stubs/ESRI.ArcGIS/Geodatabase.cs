@@ -60,6 +60,7 @@ namespace ESRI.ArcGIS.Geodatabase
 	{
 		string Name { get; }
 		esriDatasetType Type { get; }
+		void Delete();
 	}
 
 	public interface IGeometryDef
@@ -377,6 +378,12 @@ namespace ESRI.ArcGIS.Geodatabase
 		public esriDatasetType Type
 		{
 			get { return Workspace.TypeOf(Table); }
+		}
+
+		public void Delete()
+		{
+			lock (Workspace.Data) Workspace.Data.Tables.Remove(Table);
+			Workspace.Write();
 		}
 
 		public IFields Fields
