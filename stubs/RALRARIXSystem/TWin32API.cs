@@ -1,5 +1,6 @@
 // Stand-in for the Win32 API wrapper (user32 SendMessage), written for ISKN Studio from its callers: there is
-// no user32 here, so the edit-control messages that the Studio sends are answered from the text box itself.
+// no user32 here, so the edit-control messages that the Studio sends are answered from the text box itself,
+// counting lines in its text as an edit control does.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -19,14 +20,32 @@ namespace RALRARIX.RALRARIXSystem
 			switch (msg)
 			{
 				case EM_LINEINDEX:
-					return box.GetFirstCharIndexFromLine(wParam < 0 ? box.GetLineFromCharIndex(box.SelectionStart) : wParam);
+					return LineIndex(box.Text, wParam < 0 ? LineFromChar(box.Text, box.SelectionStart) : wParam);
 				case EM_LINEFROMCHAR:
-					return box.GetLineFromCharIndex(wParam < 0 ? box.SelectionStart : wParam);
+					return LineFromChar(box.Text, wParam < 0 ? box.SelectionStart : wParam);
 				case EM_GETFIRSTVISIBLELINE:
 					return box.GetLineFromCharIndex(box.GetCharIndexFromPosition(new Point(1, 1)));
 				default:
 					return 0;
 			}
+		}
+
+		private static int LineFromChar(string text, int index)
+		{
+			int line = 0;
+			for (int i = 0; i < index && i < text.Length; i++) if (text[i] == '\n') line++;
+			return line;
+		}
+
+		private static int LineIndex(string text, int line)
+		{
+			int index = 0;
+			for (int i = 0; i < line; i++)
+			{
+				index = text.IndexOf('\n', index) + 1;
+				if (index == 0) return -1;
+			}
+			return index;
 		}
 	}
 }
