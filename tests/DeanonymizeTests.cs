@@ -1,10 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using RALRARIX.ISKNLib;
 using RALRARIX.ISKNLib.Settings;
 using RALRARIX.ISKNLib.Vfk;
@@ -16,49 +12,31 @@ namespace RALRARIX.ISKNStudio.Tests
 	public class DeanonymizeTests : IDisposable
 	{
 		private readonly VfkFiles _files = new VfkFiles();
-		private readonly Process _service;
-		private readonly int _port = FreePort();
+		private readonly CtiOsService _service;
 
 		private const string Par = "&BPAR;ID N30;STAV_DAT N2;KATUZE_KOD N6;KMENOVE_CISLO_PAR N5;PODDELENI_CISLA_PAR N3;VYMERA_PARCELY N9\r\n";
 		private const string PseudoOpsub = "&BOPSUB;ID N30;STAV_DAT N2;OPSUB_TYPE T10;OS_ID N30;DATUM_VZNIKU D\r\n";
 
 		public DeanonymizeTests()
 		{
-			StringBuilder data = new StringBuilder("OS_ID\tJMENO\tPRIJMENI\tRODNE_CISLO\n501\tJiří\tDvořák\t8001011234\n502\tEva\tNováková\t\n");
-			for (int i = 1000; i < 1150; i++) data.Append(i + "\tJan\tNovák" + i + "\t\n");
-			string dataFile = Path.Combine(_files.Dir, "osoby.tsv");
-			File.WriteAllText(dataFile, data.ToString(), new UTF8Encoding(false));
-			_service = Process.Start(new ProcessStartInfo("mono",
-				"\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CtiOS.exe") + "\" " + _port + " uzivatel heslo \"" + dataFile + "\"")
-				{ UseShellExecute = false, RedirectStandardOutput = true });
-			for (int i = 0; i < 100; i++)
-			{
-				try { using (new TcpClient("127.0.0.1", _port)) return; }
-				catch (SocketException) { Thread.Sleep(100); }
-			}
+			_service = new CtiOsService(_files);
 		}
 
 		public void Dispose()
 		{
-			_service.Kill();
-			_service.WaitForExit();
+			_service.Dispose();
 			_files.Dispose();
 		}
 
-		private static int FreePort()
+		internal static string Pseudonymised(string rows)
 		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
+			return VfkFiles.Header + PseudoOpsub + rows + Par + "&DPAR;100;1;1;1;;100\r\n&K\r\n";
 		}
 
 		private VfkDocument Document(string rows, string password)
 		{
-			VfkDocument document = _files.Document("pseudo.vfk", VfkFiles.Header + PseudoOpsub + rows +
-				Par + "&DPAR;100;1;1;1;;100\r\n&K\r\n");
-			document.DeanonymSetting.CtiOsUrl = "http://127.0.0.1:" + _port + "/ctios";
+			VfkDocument document = _files.Document("pseudo.vfk", Pseudonymised(rows));
+			document.DeanonymSetting.CtiOsUrl = _service.Url;
 			document.DeanonymSetting.UserName = "uzivatel";
 			document.DeanonymSetting.Password = password;
 			return document;
@@ -69,7 +47,7 @@ namespace RALRARIX.ISKNStudio.Tests
 			get { return Directory.CreateDirectory(Path.Combine(_files.Dir, "out")).FullName; }
 		}
 
-		private const string Rows = "&DOPSUB;1;0;\"OFO\";501;\"01.02.2003 00:00:00\"\r\n&DOPSUB;2;0;\"OFO\";502;\r\n" +
+		internal const string Rows = "&DOPSUB;1;0;\"OFO\";501;\"01.02.2003 00:00:00\"\r\n&DOPSUB;2;0;\"OFO\";502;\r\n" +
 			"&DOPSUB;3;1;\"OFO\";501;\r\n&DOPSUB;4;0;\"OFO\";999;\r\n";
 
 		[Fact]
@@ -124,7 +102,7 @@ namespace RALRARIX.ISKNStudio.Tests
 			EISKNError error = Assert.Throws<EISKNError>(() => Document(Rows, "spatne").Deanonymize(Out, template, new ErrorProtocol(""), new ResultProtocol("")));
 			Assert.Contains("přihlášení", error.Message);
 			VfkDocument document = Document(Rows, "heslo");
-			document.DeanonymSetting.CtiOsUrl = "http://127.0.0.1:" + FreePort() + "/ctios";
+			document.DeanonymSetting.CtiOsUrl = "http://127.0.0.1:" + CtiOsService.FreePort() + "/ctios";
 			error = Assert.Throws<EISKNError>(() => document.Deanonymize(Out, template, new ErrorProtocol(""), new ResultProtocol("")));
 			Assert.Contains("není dostupná", error.Message);
 		}

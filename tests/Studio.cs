@@ -20,6 +20,9 @@ namespace RALRARIX.ISKNStudio.Tests
 		/// <summary>The answer to a Yes/No question.</summary>
 		public DialogResult Answer = DialogResult.Yes;
 		public readonly VfkFiles Files;
+		/// <summary>Called once for every other dialog shown (Options, About, ...), to use it and close it.</summary>
+		public Action<Form> OnDialog;
+		private readonly List<Form> _handled = new List<Form>();
 
 		private Studio(VfkFiles files)
 		{
@@ -73,7 +76,7 @@ namespace RALRARIX.ISKNStudio.Tests
 
 		private void CloseDialogs(object sender, EventArgs e)
 		{
-			foreach (Form form in new List<Form>(Application.OpenForms.Count > 0 ? ToList(Application.OpenForms) : new List<Form>()))
+			foreach (Form form in ToList(Application.OpenForms))
 			{
 				if (!form.Visible) continue;
 				if (form.GetType().Name == "MessageBoxForm")
@@ -84,6 +87,11 @@ namespace RALRARIX.ISKNStudio.Tests
 				}
 				else if (form is SelectExportTablesForm || form is SelectFactoriesForm)
 					form.DialogResult = DialogResult.OK;
+				else if (form.Modal && !(form is ProgressForm) && OnDialog != null && !_handled.Contains(form))
+				{
+					_handled.Add(form);
+					OnDialog(form);
+				}
 			}
 		}
 
