@@ -65,7 +65,8 @@ namespace RALRARIX.ISKNStudio.Tests
 			errors.WarningImageIndex = 3;
 			errors.AddItem(1, "e", true);
 			errors.AddItem(2, "w", false);
-			TreeView tree = new TreeView();
+			TreeView tree = null;
+			Ui.Run(() => tree = new TreeView());
 			errors.Lines.AddNode(tree.Nodes);
 			Assert.Single(tree.Nodes);
 			Assert.Equal("Chyby", tree.Nodes[0].Text);

@@ -10,17 +10,38 @@ namespace RALRARIX.ISKNStudio.Tests
 	/// <summary>Runs form code on an STA thread of its own, and reaches the forms' private members.</summary>
 	public static class Ui
 	{
+		private static readonly System.Collections.Concurrent.BlockingCollection<Action> _work = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+		/// <summary>
+		/// Mono's WinForms keeps thread-bound state (the synchronization context's control among it), so every form of
+		/// the tests runs on this one STA thread, as the program's forms run on its main thread.
+		/// </summary>
+		static Ui()
+		{
+			Thread thread = new Thread(() =>
+			{
+				// As Application.Run does for the program's own thread, so that BackgroundWorker events come back here.
+				SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+				foreach (Action action in _work.GetConsumingEnumerable()) action();
+			});
+			thread.IsBackground = true;
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+		}
+
 		public static void Run(Action action)
 		{
 			Exception error = null;
-			Thread thread = new Thread(() =>
+			using (ManualResetEventSlim done = new ManualResetEventSlim())
 			{
-				try { action(); }
-				catch (Exception e) { error = e; }
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			thread.Join();
+				_work.Add(() =>
+				{
+					try { action(); }
+					catch (Exception e) { error = e; }
+					finally { done.Set(); }
+				});
+				done.Wait();
+			}
 			if (error != null) throw new Exception(error.Message, error);
 		}
 
