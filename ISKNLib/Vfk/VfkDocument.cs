@@ -79,7 +79,6 @@ namespace RALRARIX.ISKNLib.Vfk
 		private readonly string _filename;
 		private Encoding _encoding = Encoding.GetEncoding(1250);
 		private List<VfkBlock> _blocks;
-		private List<KeyValuePair<string, string>> _header;
 		private volatile bool _aborted;
 		private double _lastPercentage;
 		/// <summary>The line (continued lines joined) that Read hands to its handler.</summary>
@@ -128,18 +127,15 @@ namespace RALRARIX.ISKNLib.Vfk
 			_aborted = true;
 		}
 
-		/// <summary>Reads the header and the block definitions.</summary>
+		/// <summary>Reads the block definitions.</summary>
 		public void Load()
 		{
 			List<VfkBlock> blocks = new List<VfkBlock>();
-			List<KeyValuePair<string, string>> header = new List<KeyValuePair<string, string>>();
 			Read(delegate(char kind, string name, string rest, uint lineNum, VfkBlock block)
 			{
-				if (kind == 'H') header.Add(new KeyValuePair<string, string>(name, rest));
-				else if (kind == 'B') blocks.Add(block);
+				if (kind == 'B') blocks.Add(block);
 			}, false);
 			_blocks = blocks;
-			_header = header;
 		}
 
 		public ArrayList GetDataBlocksNames()

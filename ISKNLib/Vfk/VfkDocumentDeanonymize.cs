@@ -34,10 +34,11 @@ namespace RALRARIX.ISKNLib.Vfk
 					VfkBlock other = template.Block(name);
 					if (other != null && other.Columns.Exists(c => block.ColumnIndex(c.Name) < 0)) personal[name] = other;
 				}
-				else if (kind == 'D' && personal.ContainsKey(name) && Written(block, SplitValues(rest), ignored))
+				else if (kind == 'D' && personal.ContainsKey(name))
 				{
-					string id = PersonId(block, SplitValues(rest));
-					if (id != null && !ids.Contains(id)) ids.Add(id);
+					List<string> values = SplitValues(rest);
+					string id = PersonId(block, values);
+					if (Written(block, values, ignored) && id != null && !ids.Contains(id)) ids.Add(id);
 				}
 			}, false);
 
