@@ -38,6 +38,15 @@ namespace RALRARIX.ISKNStudio.Tests
 				Assert.True(child.IsFileWriteFileChanged());
 				child.FileChanged();
 				Assert.Contains("700099.00", child.FileTextBox.Text);
+
+				// A document of the same file name from another folder keeps its own line index.
+				Directory.CreateDirectory(Path.Combine(_files.Dir, "b"));
+				DocChildForm other = studio.Open(Path.Combine("b", "a.vfk"), VfkFiles.Header + "&K\r\n");
+				Ui.Call(child, "MoveCaretToLine", 3u);
+				Assert.Equal(child.FileTextBox.Text.IndexOf("&DSOBR;1"), child.FileTextBox.SelectionStart);
+				other.Close();
+				Ui.Call(child, "MoveCaretToLine", 4u);
+				Assert.Equal(child.FileTextBox.Text.IndexOf("&DSOBR;2"), child.FileTextBox.SelectionStart);
 			});
 		}
 

@@ -99,8 +99,14 @@ namespace RALRARIX.ISKNStudio
 		{
 			// An existing file is overwritten.
 			StreamWriter s = new StreamWriter(Filename);
-			AProtocol.ToStream(s);
-			s.Close();
+			try
+			{
+				AProtocol.ToStream(s);
+			}
+			finally
+			{
+				s.Close();
+			}
 		}
 
 		public virtual void ShowFilenameInFilesView()

@@ -336,9 +336,9 @@ namespace RALRARIX.ISKNStudio
                 "\\" + base.MainForm._globalSettings.Environment.TemporaryDirectoryName;
             DirectoryInfo dir = new DirectoryInfo(linesPath);
             dir.Create();
-            // The index path is built from the document's file name only, plus ".lns". Its folder
-            // is not part of it.
-            _LinesFilename = linesPath + "\\" + new FileInfo(_Document.Filename).Name + ".lns";
+            // The index path is built from the document's file name and this window's handle, plus
+            // ".lns", so that each open document has an index of its own.
+            _LinesFilename = linesPath + "\\" + new FileInfo(_Document.Filename).Name + "." + Handle + ".lns";
             try
             {
                 base.MainForm.Cursor = Cursors.WaitCursor;
@@ -350,8 +350,8 @@ namespace RALRARIX.ISKNStudio
                     fstream = new FileStream(_Document.Filename, FileMode.Open, FileAccess.Read);
                     bIsFileReadError = false;
                     writer = new BinaryWriter(new FileStream(_LinesFilename, FileMode.Create, FileAccess.Write));
-                    // The file is read in blocks of up to 4095 bytes.
-                    long blockSize = Math.Min(fstream.Length, 4095);
+                    // The file is read in blocks of up to 4095 bytes, and of 1 byte for an empty file.
+                    long blockSize = Math.Max(1, Math.Min(fstream.Length, 4095));
                     // The loop runs blockCount + 1 times so that the remainder after the full
                     // blocks is read too. For example, 10000 bytes gives blockCount 2 and reads of
                     // 4095, 4095 and 1810 bytes. A read that returns 0 bytes adds nothing.
@@ -427,10 +427,10 @@ namespace RALRARIX.ISKNStudio
                     long offset = GetLinePos(LineIndex);
                     fstream.Seek(offset, SeekOrigin.Begin);
                 }
-                fstream.Read(buffer, 0, _ViewBufferSize);
-                // The bytes are decoded with the document's own encoding. The whole buffer is
-                // decoded, not just the count of bytes read.
-                FileTextBox.Text = _Document.DocumentEncoding.GetString(buffer, 0, buffer.Length);
+                int readCount = fstream.Read(buffer, 0, _ViewBufferSize);
+                // The bytes are decoded with the document's own encoding. Only the bytes read are
+                // decoded, not the whole buffer.
+                FileTextBox.Text = _Document.DocumentEncoding.GetString(buffer, 0, readCount);
                 FileTextBox.SelectionLength = 0;
                 _FirstViewLine = LineIndex;
             }

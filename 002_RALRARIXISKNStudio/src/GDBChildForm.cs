@@ -502,6 +502,7 @@ namespace RALRARIX.ISKNStudio
                 }
                 MessageBox.Show(message, progressForm.Text, MessageBoxButtons.OK, icon);
             }
+            progressForm.Dispose();
         }
 
         #endregion
@@ -524,6 +525,7 @@ namespace RALRARIX.ISKNStudio
                     file.Write(csv);
                 }
             }
+            saveFileDialog.Dispose();
         }
 
         #endregion

@@ -76,8 +76,10 @@ namespace RALRARIX.ISKNStudio
 
 		public override void SetForm()
 		{
-            // This action shows neither step text nor an error count, so both labels are hidden.
-            _form.InfoLabel.Hide();
+            // This action shows no error count. Its step text shows only when it deletes the old
+            // tables and feature classes first, so the info label is hidden otherwise.
+            if (!_settings.Environment.OverwriteFeatureClassesWhileFormating)
+                _form.InfoLabel.Hide();
             _form.ErrorsCountLabel.Hide();
 			base.SetForm();
 		}

@@ -356,13 +356,13 @@ namespace RALRARIX.ISKNStudio
 			// 
 			// menuitemFileExportAll
 			// 
-			this.menuitemFileExportAll.Index = 7;
+			this.menuitemFileExportAll.Index = 8;
 			this.menuitemFileExportAll.Text = "Importovat vše do geodatabáze...";
 			this.menuitemFileExportAll.Click += new System.EventHandler(this.FileExportAllMenuItem_Click);
 			// 
 			// menuitemFileSaveProtocol
 			// 
-			this.menuitemFileSaveProtocol.Index = 8;
+			this.menuitemFileSaveProtocol.Index = 9;
 			this.menuitemFileSaveProtocol.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.menuitemFileSaveErrorProtocol,
             this.menuitemFileSaveResultProtocol});
@@ -382,25 +382,25 @@ namespace RALRARIX.ISKNStudio
 			// 
 			// menuItem3
 			// 
-			this.menuItem3.Index = 9;
+			this.menuItem3.Index = 10;
 			this.menuItem3.Text = "-";
 			// 
 			// menuitemFilePrepTemplate
 			// 
-			this.menuitemFilePrepTemplate.Index = 10;
+			this.menuitemFilePrepTemplate.Index = 11;
 			this.menuitemFilePrepTemplate.Text = "Připravit ša&blonu...";
 			this.menuitemFilePrepTemplate.Visible = false;
 			this.menuitemFilePrepTemplate.Click += new System.EventHandler(this.FilePrepTemplateMenuItem_Click);
 			// 
 			// menuItem5
 			// 
-			this.menuItem5.Index = 11;
+			this.menuItem5.Index = 12;
 			this.menuItem5.Text = "-";
 			this.menuItem5.Visible = false;
 			// 
 			// menuitemFileExit
 			// 
-			this.menuitemFileExit.Index = 12;
+			this.menuitemFileExit.Index = 13;
 			this.menuitemFileExit.Shortcut = System.Windows.Forms.Shortcut.CtrlX;
 			this.menuitemFileExit.Text = "&Ukončit";
 			this.menuitemFileExit.Click += new System.EventHandler(this.FileExitMenuItem_Click);
@@ -833,12 +833,12 @@ namespace RALRARIX.ISKNStudio
 			// 
 			// menuItem12
 			// 
-			this.menuItem12.Index = 7;
+			this.menuItem12.Index = 8;
 			this.menuItem12.Text = "-";
 			// 
 			// contextmenuitemDocPrepTemplate
 			// 
-			this.contextmenuitemDocPrepTemplate.Index = 8;
+			this.contextmenuitemDocPrepTemplate.Index = 9;
 			this.contextmenuitemDocPrepTemplate.Text = "Připravit ša&blonu...";
 			this.contextmenuitemDocPrepTemplate.Click += new System.EventHandler(this.DocPrepTemplateContextMenuItem_Click);
 			// 
@@ -1516,6 +1516,7 @@ namespace RALRARIX.ISKNStudio
 
 				MessageBox.Show(strMessage,pf.Text,MessageBoxButtons.OK,iconMsg);
 			}
+			pf.Dispose();
 		}
 
 	

@@ -70,7 +70,9 @@ namespace RALRARIX.ISKNStudio
 
 		public override void Abort()
 		{
-			((ProgressAction)_actions[_currAction]).Abort();
+			// After the last action, or with no actions, there is nothing left to abort.
+			if (_currAction < _actions.Count)
+				((ProgressAction)_actions[_currAction]).Abort();
 		}
 	}
 }

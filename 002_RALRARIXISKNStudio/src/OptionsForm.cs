@@ -798,6 +798,7 @@ namespace RALRARIX.ISKNStudio
 			{
 				this.tbDefaultFolder.Text = ofd.SelectedPath;
 			}
+			ofd.Dispose();
 
 		}
 	}

@@ -102,6 +102,9 @@ namespace RALRARIX.ISKNStudio
 
 		private void ProgressForm_Shown(object sender, EventArgs e)
 		{
+			// Laid out again now that the form is shown: before that, InfoLabel.Visible is false
+			// whether or not the action hid it, and the bars and the Storno button lay under it.
+			SetDialog(_progressBars.Length);
 			_action.Start();
 		}
 
