@@ -338,7 +338,7 @@ namespace RALRARIX.ISKNStudio
             dir.Create();
             // The index path is built from the document's file name and this window's handle, plus
             // ".lns", so that each open document has an index of its own.
-            _LinesFilename = linesPath + "\\" + new FileInfo(_Document.Filename).Name + "." + Handle + ".lns";
+            _LinesFilename = linesPath + "\\" + new FileInfo(_Document.Filename).Name + "." + Handle + "." + GlobalConstants.LinesFileExt;
             try
             {
                 base.MainForm.Cursor = Cursors.WaitCursor;
@@ -359,7 +359,7 @@ namespace RALRARIX.ISKNStudio
                     Byte[] buffer = new Byte[blockSize];
                     // The view holds at most 16777215 bytes. Larger files are shown as a window
                     // that starts at a chosen line.
-                    _ViewBufferSize = (int)Math.Min(fstream.Length, 16777215);
+                    _ViewBufferSize = (int)Math.Min(fstream.Length, GlobalConstants.ViewBufferSize);
                     // This is the offset of line 0. GetLinePos relies on entry n sitting at byte n
                     // * 8.
                     writer.Write((long)0);
